@@ -50,7 +50,7 @@ namespace ExpandRawTags {
 
                     if (n!=null && text.StartsWith(n, StringComparison.OrdinalIgnoreCase)) {
                         string d = ProcessData(text);
-                        if (d.Length != text.Length) {
+                        if (d != text) {
                             File.WriteAllText(file, d);
                             Console.WriteLine("Modified: "+ n);
                         }

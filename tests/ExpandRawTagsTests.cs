@@ -50,13 +50,17 @@ public class ExpandRawTagsTests {
     public void ExpandsOnlyNamedFilesThatChangeInGivenFolder() {
         string folder = NewFolder();
         File.WriteAllText(Path.Combine(folder, "item_a.txt"), "item_a\n  [A][B]");
+        File.WriteAllText(Path.Combine(folder, "item_s.txt"), "item_s  \n[A][B]");
         File.WriteAllText(Path.Combine(folder, "other.txt"), "item_a\n[A][B]\n");
         File.WriteAllText(Path.Combine(folder, "plain.txt"), "plain\n[A]");
         File.SetLastWriteTimeUtc(Path.Combine(folder, "plain.txt"), new DateTime(2000, 1, 1));
 
         string output = Run(NewFolder(), folder);
-        Assert.Equal("Processing files in: " + folder + "\nModified: item_a\n", output);
+        Assert.Contains("Modified: item_a\n", output);
+        Assert.Contains("Modified: item_s\n", output);
+        Assert.Equal(4, output.Split('\n').Length);
         Assert.Equal("item_a\n  [A]\r\n  [B]", File.ReadAllText(Path.Combine(folder, "item_a.txt")));
+        Assert.Equal("item_s\n[A]\r\n[B]", File.ReadAllText(Path.Combine(folder, "item_s.txt")));
         Assert.Equal("item_a\n[A][B]\n", File.ReadAllText(Path.Combine(folder, "other.txt")));
         Assert.Equal(new DateTime(2000, 1, 1), File.GetLastWriteTimeUtc(Path.Combine(folder, "plain.txt")));
     }
