@@ -6,10 +6,10 @@ using Xunit;
 public class ExpandRawTagsTests {
 
     static string Run(string folder, params string[] args) {
-        var main = Assembly.Load("ExpandRawTags").GetType("ExpandRawTags.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
-        var output = new StringWriter();
-        var oldOut = Console.Out;
-        var oldDir = Directory.GetCurrentDirectory();
+        MethodInfo main = Assembly.Load("ExpandRawTags").GetType("ExpandRawTags.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
+        StringWriter output = new StringWriter();
+        TextWriter oldOut = Console.Out;
+        string oldDir = Directory.GetCurrentDirectory();
         Console.SetOut(output);
         Directory.SetCurrentDirectory(folder);
         try {
