@@ -49,9 +49,9 @@ namespace ExpandRawTags {
                     text = text.Trim();
 
                     if (n!=null && text.StartsWith(n, StringComparison.OrdinalIgnoreCase)) {
-                        string d = ProcessData(text);
-                        if (d != text) {
-                            File.WriteAllText(file, d);
+                        string expanded = ProcessData(text);
+                        if (expanded != text) {
+                            File.WriteAllText(file, expanded);
                             Console.WriteLine("Modified: "+ n);
                         }
                     }
